@@ -1,0 +1,102 @@
+using Interfaces;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace ManagedTDK
+{
+	/// <summary>
+	/// Identify class. Manages identification of interface devices.
+	/// </summary>
+	public partial class Identify : Interfaces.IIdentify, IDisposable
+	{
+		/// <summary>
+		/// Keeps repeated Dispose calls from releasing the native identify object twice.
+		/// </summary>
+		private bool isDisposed = false;
+		private BackgroundWorker worker;
+		private Device device;
+		private unsafe tdk.features.identify.Identify* identify;
+		private List<DeviceInformationItem> namespaceIdItems;
+		private unsafe tdk.core.Payload* data;
+
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		public sealed override void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				// Dispose managed resources
+				DisposeManagedResources();
+			}
+			else
+			{// Dispose of unmanaged resources
+				DisposeUnmanagedResources();
+			}
+		}
+		private void DisposeManagedResources()
+		{
+			if (!this.isDisposed)
+			{
+				worker?.Dispose();
+
+				DisposeUnmanagedResources();
+
+				isDisposed = true;
+			}
+		}
+
+		/// <summary>
+		/// starts the feature
+		/// </summary>
+		public override void execute()
+		{
+			// With no worker, the work runs synchronously on the caller's thread, and the running
+			// flags and OnStarted are skipped.
+			if (worker != null)
+			{
+				if (worker.IsBusy != true)
+				{
+					this.IsCanceled = false;
+					this.IsComplete = false;
+					this.IsRunning = true;
+					OnStarted();
+					worker.RunWorkerAsync();
+				}
+			}
+			else
+				doWork(null, null);
+		}
+
+		/// <summary>
+		/// Returns a managed copy of the payload, or null when the payload has no data pointer.
+		/// </summary>
+		public unsafe byte[] getData()
+		{
+			byte[] buffer = null;
+			uint length;
+			// The length is read as a uint and cast to int for Marshal.Copy, so a length above
+			// int.MaxValue would overflow the cast.
+			byte* voidData = Module1.data_Payload(data);
+			length = Module1.length_Payload(data);
+			if (voidData != null)
+			{
+				buffer = new byte[length];
+				Marshal.Copy(new IntPtr(voidData), buffer, 0, (int)length);
+			}
+			return buffer;
+		}
+	}
+}

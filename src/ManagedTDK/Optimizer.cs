@@ -1,0 +1,118 @@
+using Interfaces;
+using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace ManagedTDK
+{
+	public partial class Optimizer : Interfaces.IOptimizer, IDisposable
+	{
+		/// <summary>
+		/// Set after the worker and the native optimizer are released, so later Dispose calls do
+		/// nothing.
+		/// </summary>
+		private bool isDisposed = false;
+
+		private BackgroundWorker worker;
+		private ProgressDelegate progressDelegate;
+		private IsCanceledDelegate canceledDelegate;
+
+		private Device device;
+		private unsafe tdk.features.optimizer.Optimizer* optimizer;
+
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		public sealed override void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+				DisposeManagedResources();
+			else
+				DisposeUnmanagedResources();
+		}
+
+		private void DisposeManagedResources()
+		{
+			if (!this.isDisposed)
+			{
+				worker?.Dispose();
+
+				DisposeUnmanagedResources();
+
+				this.isDisposed = true;
+			}
+		}
+
+		public void updateLastRunTime()
+		{
+			// Run times are kept per partition, so a device with no letter (empty or a single
+			// space) reports DateTime.MinValue instead.
+			if (device.PartitionLetter != "" && device.PartitionLetter != " ")
+			{
+				// This key has no hive prefix while saveRunTime writes a key beginning with
+				// HKEY_LOCAL_MACHINE, so both forms must map to the same value for the read to
+				// find the write.
+				string Key = "SOFTWARE\\Intel\\Intel SSD Toolbox";
+				// Example: serial ABC with partition C gives the key ...\ABC\Optimizer\C.
+				Key += @"\" + device.SerialNumber;
+				Key += @"\" + "Optimizer";
+				Key += @"\" + device.PartitionLetter;
+				DateTime value = base.getLastRunInRegistry(Key);
+				base.LastRun = value;
+			}
+			else
+				base.LastRun = DateTime.MinValue;
+		}
+
+		public override void cancel()
+		{
+			base.IsCanceled = true;
+		}
+
+		public override unsafe void setForce([MarshalAs(UnmanagedType.U1)] bool force)
+		{
+			// A local copy is null-checked so that setting force after the native object is gone
+			// becomes a no-op.
+			tdk.features.optimizer.Optimizer* optimizerTemp = this.optimizer;
+			if (optimizerTemp != null)
+				Module1.setForce_Optimizer(optimizerTemp, force);
+		}
+
+		private void saveRunTime()
+		{
+			// Nothing is recorded for a device that has no partition letter.
+			if (device.PartitionLetter != "" && device.PartitionLetter != " ")
+			{
+				string Key = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Intel\\Intel SSD Toolbox";
+				Key += @"\" + device.SerialNumber;
+				Key += @"\" + "Optimizer";
+				Key += @"\" + device.PartitionLetter;
+				base.setLastRunInRegistry(Key);
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		private static unsafe bool isCanceled(void* callingClass)
+		{
+			// Returns the flag set by cancel, so the native loop stops at its next poll.
+			Optimizer optimizer = (Optimizer)GCHandle.FromIntPtr(new IntPtr(callingClass)).Target;
+			return optimizer.IsCanceled;
+		}
+
+		private static unsafe void progressCallback(void* callingClass, byte progress)
+		{
+			Optimizer optimizer = (Optimizer)GCHandle.FromIntPtr(new IntPtr(callingClass)).Target;
+			optimizer.Progress = progress;
+		}
+	}
+}
