@@ -5,3 +5,10 @@ using System.Runtime.InteropServices;
 /// </summary>
 [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 unsafe public delegate void ProgressDelegate(void* callingClass, byte progress);
+
+/// <summary>
+/// Polled by native loops; the native side reads the answer as a one-byte boolean.
+/// </summary>
+[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+[return: MarshalAs(UnmanagedType.U1)]
+unsafe public delegate bool IsCanceledDelegate(void* callingClass);

@@ -26,6 +26,46 @@ namespace ManagedTDK
 		private IsCanceledDelegate canceledDelegate;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="DiagnosticScan"/> class. 
+		/// </summary>
+		public unsafe DiagnosticScan(Device device)
+		{
+			this.device = device;
+			this.readScan = Module1.fopen_ReadScan(this.device.getDevice());
+			this.dataIntegrity = Module1.fopen_DataIntegrityScan(this.device.getDevice());
+			this.readScanCanEnable = Module1.canEnable_ReadScan(this.readScan);
+			this.dataIntegrityCanEnable = Module1.canEnable_DataIntegrityScan(this.dataIntegrity);
+			this.worker = createWorker(doWork);
+		}
+
+		~DiagnosticScan()
+		{
+			Dispose(false);
+		}
+
+		public override int ReadScanProgress
+		{
+			get { return this.readScanProgress; }
+			protected set { this.readScanProgress = value; }
+		}
+
+		public override int DataIntegrityScanProgress
+		{
+			get { return this.dataIntegrityProgress; }
+			protected set { this.dataIntegrityProgress = value; }
+		}
+
+		public override bool ReadScanCanEnable
+		{
+			get { return this.readScanCanEnable; }
+		}
+
+		public override bool DataIntegrityScanCanEnable
+		{
+			get { return this.dataIntegrityCanEnable; }
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 #pragma warning disable CA1063 // Implement IDisposable Correctly
@@ -61,6 +101,44 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.readScan);
+			this.readScan = null;
+			Module1.delete(this.dataIntegrity);
+			this.dataIntegrity = null;
+		}
+
+		/// <summary>
+		/// Runs the read scan, then the data-integrity scan unless the run was canceled; each only
+		/// where it can be enabled.
+		/// </summary>
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			GCHandle handle = GCHandle.Alloc(this);
+			void* callingClass = GCHandle.ToIntPtr(handle).ToPointer();
+			this.canceledDelegate = new IsCanceledDelegate(isCanceled);
+			if (this.readScanCanEnable)
+			{
+				this.ReadScanIsRunning = true;
+				this.progressDelegate = new ProgressDelegate(readScanProgressCallback);
+				this.ReadScanPassed = Module1.execute_ReadScan(this.readScan, callingClass, this.progressDelegate, this.canceledDelegate);
+				this.ReadScanIsCanceled = this.IsCanceled;
+				this.ReadScanIsComplete = !this.IsCanceled;
+				this.ReadScanIsRunning = false;
+			}
+			if (this.dataIntegrityCanEnable && !this.IsCanceled)
+			{
+				this.DataIntegrityScanIsRunning = true;
+				this.progressDelegate = new ProgressDelegate(dataIntegrityScanProgressCallback);
+				this.DataIntegrityScanPassed = Module1.execute_DataIntegrityScan(this.dataIntegrity, callingClass, this.progressDelegate, this.canceledDelegate);
+				this.DataIntegrityScanIsCanceled = this.IsCanceled;
+				this.DataIntegrityScanIsComplete = !this.IsCanceled;
+				this.DataIntegrityScanIsRunning = false;
+			}
+			handle.Free();
 		}
 
 

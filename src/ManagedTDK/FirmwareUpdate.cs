@@ -43,6 +43,23 @@ namespace ManagedTDK
 			}
 		}
 
+		~FirmwareUpdate()
+		{
+			Dispose(false);
+		}
+
+		/// <summary>
+		/// The firmware revision on the drive.
+		/// </summary>
+		public string CurrentFirmware { get; private set; }
+
+		/// <summary>
+		/// The firmware revision the drive can be updated to.
+		/// </summary>
+		public string AvailableFirmware { get; private set; }
+
+		public bool UpdateAvailable { get; private set; }
+
 		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
@@ -76,6 +93,44 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.firmwareUpdate);
+			this.firmwareUpdate = null;
+		}
+
+		/// <summary>
+		/// Reads the drive's firmware state into the properties.
+		/// </summary>
+		private unsafe void updateProperties()
+		{
+			this.CurrentFirmware = Module1.currentRevision_FirmwareUpdate(this.firmwareUpdate);
+			this.AvailableFirmware = Module1.availableRevision_FirmwareUpdate(this.firmwareUpdate);
+			this.UpdateAvailable = Module1.isUpdateAvailable_FirmwareUpdate(this.firmwareUpdate);
+		}
+
+		/// <summary>
+		/// starts the feature
+		/// </summary>
+		public override void execute()
+		{
+			startWork(this.worker, doWork);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			this.progressDelegate = new ProgressDelegate(progressCallback);
+			GCHandle handle = GCHandle.Alloc(this);
+			Module1.execute_FirmwareUpdate(this.firmwareUpdate, GCHandle.ToIntPtr(handle).ToPointer(), this.progressDelegate);
+			handle.Free();
+			updateProperties();
 		}
 
 		/// <summary>

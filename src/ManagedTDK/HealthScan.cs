@@ -16,6 +16,31 @@ namespace ManagedTDK
 		private unsafe tdk.features.health_metrics.HealthMetrics* healthMetrics;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="HealthScan"/> class. 
+		/// </summary>
+		public unsafe HealthScan(Device device)
+		{
+			this.device = device;
+			this.healthMetrics = Module1.fopen_HealthMetrics(this.device.getDevice());
+			this.worker = createWorker(doWork);
+		}
+
+		~HealthScan()
+		{
+			Dispose(false);
+		}
+
+		/// <summary>
+		/// Whether the drive was found healthy by the last run.
+		/// </summary>
+		public bool IsHealthy { get; private set; }
+
+		/// <summary>
+		/// The drive's estimated life remaining in percent, as of the last run.
+		/// </summary>
+		public int LifeRemaining { get; private set; }
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -55,6 +80,18 @@ namespace ManagedTDK
 
 				isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.healthMetrics);
+			this.healthMetrics = null;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			this.IsHealthy = Module1.isHealthy_HealthMetrics(this.healthMetrics);
+			this.LifeRemaining = Module1.lifeRemaining_HealthMetrics(this.healthMetrics);
 		}
 
 		/// <summary>

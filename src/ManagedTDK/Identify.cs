@@ -22,6 +22,30 @@ namespace ManagedTDK
 		private unsafe tdk.core.Payload* data;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="Identify"/> class. 
+		/// </summary>
+		public unsafe Identify(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.identify = Module1.fopen_Identify(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+		}
+
+		~Identify()
+		{
+			Dispose(false);
+		}
+
+		/// <summary>
+		/// The namespace's size, capacity and blocks in use, as of the last run.
+		/// </summary>
+		public IReadOnlyList<DeviceInformationItem> NamespaceIdItems
+		{
+			get { return this.namespaceIdItems?.AsReadOnly(); }
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -58,6 +82,27 @@ namespace ManagedTDK
 			}
 		}
 
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.data);
+			this.data = null;
+			Module1.delete(this.identify);
+			this.identify = null;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			Module1.delete(this.data);
+			this.data = Module1.identifyController_Identify(this.identify);
+			tdk.features.identify.Namespace identifyNamespace = Module1.identifyNamespace_Identify(this.identify);
+			this.namespaceIdItems = new List<DeviceInformationItem>
+			{
+				new DeviceInformationItem("Size", identifyNamespace.size.ToString()),
+				new DeviceInformationItem("Capacity", identifyNamespace.capacity.ToString()),
+				new DeviceInformationItem("Utilization", identifyNamespace.utilization.ToString()),
+			};
+		}
+
 		/// <summary>
 		/// starts the feature
 		/// </summary>
@@ -78,6 +123,11 @@ namespace ManagedTDK
 			}
 			else
 				doWork(null, null);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
 		}
 
 		/// <summary>

@@ -14,6 +14,26 @@ namespace ManagedTDK
 		private unsafe tdk.features.nvme_features.LEDActivity* led;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="LEDColor"/> class. 
+		/// </summary>
+		public unsafe LEDColor(Device device)
+		{
+			this.device = device;
+			this.led = Module1.fopen_LEDActivity(this.device.getDevice());
+			this.Color = Module1.color_LEDActivity(this.led);
+		}
+
+		~LEDColor()
+		{
+			Dispose(false);
+		}
+
+		/// <summary>
+		/// The drive's LED colour: read on construction, set on the drive by execute().
+		/// </summary>
+		public byte Color { get; set; }
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -44,6 +64,22 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.led);
+			this.led = null;
+		}
+
+		public override unsafe void execute()
+		{
+			Module1.setColor_LEDActivity(this.led, this.Color);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
 		}
 	}
 }

@@ -21,6 +21,23 @@ namespace ManagedTDK
 		private unsafe tdk.features.optimizer.Optimizer* optimizer;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="Optimizer"/> class. 
+		/// </summary>
+		public unsafe Optimizer(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.optimizer = Module1.fopen_Optimizer(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+			updateLastRunTime();
+		}
+
+		~Optimizer()
+		{
+			Dispose(false);
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -50,6 +67,37 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 
 				this.isDisposed = true;
+			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.optimizer);
+			this.optimizer = null;
+		}
+
+		/// <summary>
+		/// starts the feature
+		/// </summary>
+		public override void execute()
+		{
+			startWork(this.worker, doWork);
+		}
+
+		/// <summary>
+		/// Runs TRIM; a run that was not canceled records its time.
+		/// </summary>
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			this.progressDelegate = new ProgressDelegate(progressCallback);
+			this.canceledDelegate = new IsCanceledDelegate(isCanceled);
+			GCHandle handle = GCHandle.Alloc(this);
+			Module1.execute_Optimizer(this.optimizer, GCHandle.ToIntPtr(handle).ToPointer(), this.progressDelegate, this.canceledDelegate);
+			handle.Free();
+			if (!this.IsCanceled)
+			{
+				saveRunTime();
+				updateLastRunTime();
 			}
 		}
 

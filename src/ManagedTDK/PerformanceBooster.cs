@@ -17,6 +17,22 @@ namespace ManagedTDK
 		private unsafe tdk.features.force_flush.ForceFlush* forceFlush;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="PerformanceBooster"/> class. 
+		/// </summary>
+		public unsafe PerformanceBooster(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.forceFlush = Module1.fopen_ForceFlush(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+		}
+
+		~PerformanceBooster()
+		{
+			Dispose(false);
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -50,6 +66,33 @@ namespace ManagedTDK
 
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.forceFlush);
+			this.forceFlush = null;
+		}
+
+		/// <summary>
+		/// starts the feature
+		/// </summary>
+		public override void execute()
+		{
+			startWork(this.worker, doWork);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
+		}
+
+		/// <summary>
+		/// Flushes the drive's write cache.
+		/// </summary>
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			Module1.execute_ForceFlush(this.forceFlush);
 		}
 	}
 }

@@ -19,6 +19,22 @@ namespace ManagedTDK
 		private Device device;
 		private unsafe tdk.features.format.Delete* deleteFeature;
 
+		/// <summary> 
+		/// Initializes a new instance of the <see cref="SecureErase"/> class. 
+		/// </summary>
+		public unsafe SecureErase(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.deleteFeature = Module1.fopen_Delete(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+		}
+
+		~SecureErase()
+		{
+			Dispose(false);
+		}
+
 		/// <summary>
 		/// device the the secure erase completed on
 		/// </summary>
@@ -64,6 +80,34 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.deleteFeature);
+			this.deleteFeature = null;
+		}
+
+		/// <summary>
+		/// starts the feature
+		/// </summary>
+		public override void execute()
+		{
+			startWork(this.worker, doWork);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			this.progressDelegate = new ProgressDelegate(progressCallback);
+			this.canceledDelegate = new IsCanceledDelegate(isCanceled);
+			GCHandle handle = GCHandle.Alloc(this);
+			Module1.execute_Delete(this.deleteFeature, GCHandle.ToIntPtr(handle).ToPointer(), this.progressDelegate, this.canceledDelegate);
+			handle.Free();
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -1,5 +1,6 @@
 using Interfaces;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
@@ -15,6 +16,27 @@ namespace ManagedTDK
 		private BackgroundWorker worker;
 		private Device device;
 		private unsafe tdk.features.smart.SMART* smart;
+
+		/// <summary> 
+		/// Initializes a new instance of the <see cref="Smart"/> class. 
+		/// </summary>
+		public unsafe Smart(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.smart = Module1.fopen_SMART(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+		}
+
+		~Smart()
+		{
+			Dispose(false);
+		}
+
+		/// <summary>
+		/// The drive's SMART / health-log attributes, as of the last run.
+		/// </summary>
+		public List<DeviceInformationItem> Attributes { get; private set; }
 
 		/// <summary> 
 		/// Clean up any resources being used.
@@ -46,6 +68,31 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.smart);
+			this.smart = null;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			tdk.features.smart.HealthLog log = Module1.healthLog_SMART(this.smart);
+			this.Attributes = new List<DeviceInformationItem>
+			{
+				new DeviceInformationItem("Percentage Used", log.percentageUsed.ToString()),
+				new DeviceInformationItem("Data Units Read", log.dataUnitsRead.ToString()),
+				new DeviceInformationItem("Data Units Written", log.dataUnitsWritten.ToString()),
+				new DeviceInformationItem("Host Read Commands", log.hostReadCommands.ToString()),
+				new DeviceInformationItem("Host Write Commands", log.hostWriteCommands.ToString()),
+				new DeviceInformationItem("Power Cycles", log.powerCycles.ToString()),
+			};
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
 		}
 
 		/// <summary>

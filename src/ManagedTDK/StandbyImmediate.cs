@@ -15,6 +15,20 @@ namespace ManagedTDK
 		private unsafe tdk.features.standby_immediate.StandbyImmediate* standbyImmediate;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="StandbyImmediate"/> class. 
+		/// </summary>
+		public unsafe StandbyImmediate(Device device)
+		{
+			this.device = device;
+			this.standbyImmediate = Module1.fopen_StandbyImmediate(this.device.getDevice());
+		}
+
+		~StandbyImmediate()
+		{
+			Dispose(false);
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -43,6 +57,27 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.standbyImmediate);
+			this.standbyImmediate = null;
+		}
+
+		/// <summary>
+		/// Sends the drive to standby, on the caller's thread.
+		/// </summary>
+		public override unsafe void execute()
+		{
+			this.IsCanceled = false;
+			this.IsComplete = false;
+			this.IsRunning = true;
+			OnStarted();
+			Module1.execute_StandbyImmediate(this.standbyImmediate);
+			this.IsRunning = false;
+			this.IsComplete = true;
+			OnStopped();
 		}
 
 		/// <summary>

@@ -23,6 +23,30 @@ namespace ManagedTDK
 		private unsafe tdk.features.system_tuner.ConfigDIPM* configDIPM;
 
 		/// <summary> 
+		/// Initializes a new instance of the <see cref="SystemTuner"/> class. 
+		/// </summary>
+		/// <param name="devices">The PC's drives.</param>
+		/// <param name="isPortable">Whether the PC is portable, which decides the optimal DIPM setting.</param>
+		public unsafe SystemTuner(List<Interfaces.IDevice> devices, [MarshalAs(UnmanagedType.U1)] bool isPortable)
+		{
+			this.devices = devices;
+			this.isPortable = isPortable;
+			this.configDefrag = Module1.fopen_ConfigDefrag();
+			this.configRSTCache = Module1.fopen_ConfigRSTCache();
+			this.configReadyBoost = Module1.fopen_ConfigReadyBoost();
+			this.configSuperfetch = Module1.fopen_ConfigSuperFetch();
+			this.configDIPM = Module1.fopen_ConfigDIPM(this.isPortable);
+			this.worker = new BackgroundWorker();
+			this.worker.DoWork += new DoWorkEventHandler(doWork);
+			this.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(runWorkerCompleted);
+		}
+
+		~SystemTuner()
+		{
+			Dispose(false);
+		}
+
+		/// <summary> 
 		/// Clean up any resources being used.
 		/// </summary>
 		public sealed override void Dispose()
@@ -55,6 +79,43 @@ namespace ManagedTDK
 			}
 		}
 
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.configDefrag);
+			this.configDefrag = null;
+			Module1.delete(this.configRSTCache);
+			this.configRSTCache = null;
+			Module1.delete(this.configReadyBoost);
+			this.configReadyBoost = null;
+			Module1.delete(this.configSuperfetch);
+			this.configSuperfetch = null;
+			Module1.delete(this.configDIPM);
+			this.configDIPM = null;
+		}
+
+		/// <summary>
+		/// tunes each setting that is not optimal, then scans again
+		/// </summary>
+		public override unsafe void execute()
+		{
+			if (!Module1.isOptimal_ConfigDefrag(this.configDefrag))
+				Module1.optimize_ConfigDefrag(this.configDefrag);
+			if (!Module1.isOptimal_ConfigRSTCache(this.configRSTCache))
+				Module1.optimize_ConfigRSTCache(this.configRSTCache);
+			if (!Module1.isOptimal_ConfigReadyBoost(this.configReadyBoost))
+				Module1.optimize_ConfigReadyBoost(this.configReadyBoost);
+			if (!Module1.isOptimal_ConfigSuperFetch(this.configSuperfetch))
+				Module1.optimize_ConfigSuperFetch(this.configSuperfetch);
+			if (!Module1.isOptimal_ConfigDIPM(this.configDIPM))
+				Module1.optimize_ConfigDIPM(this.configDIPM);
+			scan();
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
+		}
+
 		/// <summary>
 		/// scans the Pc and populates optimization items
 		/// </summary>
@@ -74,7 +135,16 @@ namespace ManagedTDK
 			}
 		}
 
-		private void runWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			SystemTunerItems.Add(new SystemTunerItem("Defrag", Module1.isOptimal_ConfigDefrag(this.configDefrag)));
+			SystemTunerItems.Add(new SystemTunerItem("RST cache", Module1.isOptimal_ConfigRSTCache(this.configRSTCache)));
+			SystemTunerItems.Add(new SystemTunerItem("ReadyBoost", Module1.isOptimal_ConfigReadyBoost(this.configReadyBoost)));
+			SystemTunerItems.Add(new SystemTunerItem("SuperFetch", Module1.isOptimal_ConfigSuperFetch(this.configSuperfetch)));
+			SystemTunerItems.Add(new SystemTunerItem("DIPM", Module1.isOptimal_ConfigDIPM(this.configDIPM)));
+		}
+
+		private new void runWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// Completion is set even when the worker ended with an error or was cancelled, because
 			// e is never inspected.

@@ -1,6 +1,7 @@
 using Interfaces;
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Runtime.InteropServices;
 
 #pragma warning disable 1591
@@ -22,6 +23,22 @@ namespace ManagedTDK
 		/// Set SaveFile before execute, since doWork runs immediately when there is no worker.
 		/// </summary>
 		private string saveFile;
+
+		/// <summary> 
+		/// Initializes a new instance of the <see cref="Telemetry"/> class. 
+		/// </summary>
+		public unsafe Telemetry(Device device, [MarshalAs(UnmanagedType.U1)] bool createBackgroundWorker)
+		{
+			this.device = device;
+			this.telemetryLog = Module1.fopen_Telemetry(this.device.getDevice());
+			if (createBackgroundWorker == true)
+				this.worker = createWorker(doWork);
+		}
+
+		~Telemetry()
+		{
+			Dispose(false);
+		}
 
 		public virtual string DataOutput
 		{
@@ -63,6 +80,26 @@ namespace ManagedTDK
 				DisposeUnmanagedResources();
 				this.isDisposed = true;
 			}
+		}
+
+		private unsafe void DisposeUnmanagedResources()
+		{
+			Module1.delete(this.telemetryLog);
+			this.telemetryLog = null;
+		}
+
+		private unsafe void doWork(object sender, DoWorkEventArgs e)
+		{
+			tdk.core.Payload* log = Module1.log_Telemetry(this.telemetryLog);
+			this.dataOutput = new string((sbyte*)Module1.data_Payload(log), 0, (int)Module1.length_Payload(log));
+			Module1.delete(log);
+			if (!string.IsNullOrEmpty(this.saveFile))
+				File.WriteAllText(this.saveFile, this.dataOutput);
+		}
+
+		public override void cancel()
+		{
+			this.IsCanceled = true;
 		}
 
 		/// <summary>

@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+	/// <summary>
+	/// Base of the firmware update feature.
+	/// </summary>
+	public abstract class IFirmwareUpdate : IFeature
+	{
+	}
+}

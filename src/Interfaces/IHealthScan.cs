@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+	/// <summary>
+	/// Base of the health scan feature.
+	/// </summary>
+	public abstract class IHealthScan : IFeature
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Interfaces
+{
+	/// <summary>
+	/// Base of the identify feature.
+	/// </summary>
+	public abstract class IIdentify : IFeature
+	{
+	}
+}
