@@ -23,10 +23,10 @@ namespace ManagedTDK.Tests
 		public void OptimizerRecordsItsRunForThePartition()
 		{
 			Device device = new Device(TestDrive.Create("OPT1", true));
+			DateTime start = DateTime.Now;
 			new Optimizer(device, false).execute();
-			Optimizer optimizer = new Optimizer(device, false);
 
-			Assert.Equal(DateTime.Today, optimizer.LastRun.Date);
+			Assert.InRange(new Optimizer(device, false).LastRun, start, DateTime.Now);
 		}
 
 		[Fact]
