@@ -1,7 +1,9 @@
 using Interfaces;
 using Microsoft.Win32;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace ManagedTDK.Tests
@@ -29,6 +31,15 @@ namespace ManagedTDK.Tests
 
 			Assert.Equal(new[] { "RST cache", "ReadyBoost", "DIPM" }, NotOptimal(false));
 			Assert.Equal(new[] { "RST cache", "ReadyBoost" }, NotOptimal(true));
+
+			// A setting that cannot be read fails the scan, which is then not complete.
+			Registry.SetValue(SettingsKey, "SuperFetch", "0");
+			SystemTuner tuner = new SystemTuner(new List<IDevice>(), false);
+			tuner.scan();
+			bool stopped = SpinWait.SpinUntil(() => !tuner.IsRunning, TimeSpan.FromSeconds(30));
+			Registry.SetValue(SettingsKey, "SuperFetch", 0);
+			Assert.True(stopped);
+			Assert.False(tuner.IsComplete);
 		}
 
 		[Fact]

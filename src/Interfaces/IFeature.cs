@@ -76,9 +76,12 @@ namespace Interfaces
 				doWork(null, null);
 		}
 
+		/// <summary>
+		/// Ends a run on the worker; a run that ended with an error is not complete.
+		/// </summary>
 		protected void runWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			this.IsComplete = true;
+			this.IsComplete = e.Error == null;
 			this.IsRunning = false;
 			OnStopped();
 		}

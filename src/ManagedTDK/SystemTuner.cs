@@ -146,9 +146,8 @@ namespace ManagedTDK
 
 		private new void runWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			// Completion is set even when the worker ended with an error or was cancelled, because
-			// e is never inspected.
-			this.IsComplete = true;
+			// A scan that ended with an error is not complete: its item list may be partial.
+			this.IsComplete = e.Error == null;
 			this.IsRunning = false;
 			OnStopped();
 		}
