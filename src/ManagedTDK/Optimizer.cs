@@ -110,13 +110,12 @@ namespace ManagedTDK
 				// This key has no hive prefix while saveRunTime writes a key beginning with
 				// HKEY_LOCAL_MACHINE, so both forms must map to the same value for the read to
 				// find the write.
-				string Key = "SOFTWARE\\Intel\\Intel SSD Toolbox";
+				string key = "SOFTWARE\\Intel\\Intel SSD Toolbox";
 				// Example: serial ABC with partition C gives the key ...\ABC\Optimizer\C.
-				Key += @"\" + device.SerialNumber;
-				Key += @"\" + "Optimizer";
-				Key += @"\" + device.PartitionLetter;
-				DateTime value = base.getLastRunInRegistry(Key);
-				base.LastRun = value;
+				key += @"\" + device.SerialNumber;
+				key += @"\" + "Optimizer";
+				key += @"\" + device.PartitionLetter;
+				base.LastRun = base.getLastRunInRegistry(key);
 			}
 			else
 				base.LastRun = DateTime.MinValue;
@@ -129,11 +128,9 @@ namespace ManagedTDK
 
 		public override unsafe void setForce([MarshalAs(UnmanagedType.U1)] bool force)
 		{
-			// A local copy is null-checked so that setting force after the native object is gone
-			// becomes a no-op.
-			tdk.features.optimizer.Optimizer* optimizerTemp = this.optimizer;
-			if (optimizerTemp != null)
-				Module1.setForce_Optimizer(optimizerTemp, force);
+			// Setting force after the native object is gone is a no-op.
+			if (this.optimizer != null)
+				Module1.setForce_Optimizer(this.optimizer, force);
 		}
 
 		private void saveRunTime()
@@ -141,11 +138,11 @@ namespace ManagedTDK
 			// Nothing is recorded for a device that has no partition letter.
 			if (device.PartitionLetter != "" && device.PartitionLetter != " ")
 			{
-				string Key = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Intel\\Intel SSD Toolbox";
-				Key += @"\" + device.SerialNumber;
-				Key += @"\" + "Optimizer";
-				Key += @"\" + device.PartitionLetter;
-				base.setLastRunInRegistry(Key);
+				string key = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Intel\\Intel SSD Toolbox";
+				key += @"\" + device.SerialNumber;
+				key += @"\" + "Optimizer";
+				key += @"\" + device.PartitionLetter;
+				base.setLastRunInRegistry(key);
 			}
 		}
 
