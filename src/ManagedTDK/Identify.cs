@@ -136,11 +136,10 @@ namespace ManagedTDK
 		public unsafe byte[] getData()
 		{
 			byte[] buffer = null;
-			uint length;
 			// The length is read as a uint and cast to int for Marshal.Copy, so a length above
 			// int.MaxValue would overflow the cast.
 			byte* voidData = Module1.data_Payload(data);
-			length = Module1.length_Payload(data);
+			uint length = Module1.length_Payload(data);
 			if (voidData != null)
 			{
 				buffer = new byte[length];
