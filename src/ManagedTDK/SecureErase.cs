@@ -36,7 +36,7 @@ namespace ManagedTDK
 		}
 
 		/// <summary>
-		/// device the the secure erase completed on
+		/// device the secure erase completed on
 		/// </summary>
 		public override IDevice Device
 		{
