@@ -8,11 +8,11 @@ namespace ManagedTDK
 {
 	public partial class SystemTuner : Interfaces.ISystemTuner, IDisposable
 	{
-		private bool isDisposed = false;
 		/// <summary>
 		/// A single instance holds several native config objects, and all of them are freed
 		/// together on disposal.
 		/// </summary>
+		private bool isDisposed = false;
 		private bool isPortable;
 		private BackgroundWorker worker;
 		private List<Interfaces.IDevice> devices;
